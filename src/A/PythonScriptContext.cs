@@ -1,5 +1,6 @@
 namespace A;
 
+using App.Scripting;
 using CybeLor;
 using CybeLor.AppSuite.Controls;
 using CybeLor.AppSuite.Scripting;
@@ -23,7 +24,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// Context of scripting in Python language.
 /// </summary>
-internal class PythonScriptContext : ScriptContext
+internal class PythonScriptContext : ScriptBase
 {
     // Listener for compilation errors.
     class ErrorListener(int sourceLineCount) : Microsoft.Scripting.Hosting.ErrorListener
@@ -150,7 +151,7 @@ internal class PythonScriptContext : ScriptContext
 
 
     /// <inheritdoc/>
-    protected override IList<ICompilationResult> OnCompile(CancellationToken cancellationToken)
+    protected override IList<ICompilationResult> CompileCore(CancellationToken cancellationToken)
     {
         // warp source in function
         var stringBuilder = new StringBuilder();
@@ -303,11 +304,11 @@ internal class PythonScriptContext : ScriptContext
 
 
     /// <inheritdoc/>
-    protected override string LoggerName => Strings.PythonScriptContextLoggerName;
+    protected override string GetDisplayName() => Strings.PythonScriptContextLoggerName;
 
 
     /// <inheritdoc/>
-    protected override object? OnRun(IContext context, CancellationToken cancellationToken)
+    protected override object? ExecuteCore(IContext context, CancellationToken cancellationToken)
     {
         // common functions
         bool IsCanceled() => cancellationToken.IsCancellationRequested;
@@ -349,7 +350,7 @@ internal class PythonScriptContext : ScriptContext
                 catch (Exception ex)
                 {
                     this.Logger.LogError(ex, Strings.PythonScriptCompilationBeforeRunFailedMessage);
-                    // The context runs only after OnCompile, so this compile is expected to
+                    // The context runs only after CompileCore, so this compile is expected to
                     // succeed; a failure is logged and rethrown so the outer catch wraps it.
                     throw;
                 }
@@ -470,7 +471,7 @@ internal class PythonScriptContext : ScriptContext
 
 
     /// <inheritdoc/>
-    public override ScriptContext Share()
+    public override ScriptBase Share()
     {
         // A disposed context has no source to copy.
         this.VerifyDisposed();

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Jint.Runtime;
 
 namespace App.Scripting;
 
@@ -74,6 +75,58 @@ class JintScript : ScriptBase
     }
 
 
+    // Compile script.
+    protected override IList<ICompilationResult> CompileCore(CancellationToken cancellationToken)
+    {
+        // check syntax
+        try
+        {
+            Engine.PrepareScript(this.finalScriptText);
+        }
+        catch (Acornima.ParseErrorException ex)
+        {
+            return [new CompilationResult(CompilationResultType.Error, ex.Description, ex.LineNumber, ex.Column - 1)];
+        }
+
+        // collect assemblies and groups of imported types
+        var assemblies = new HashSet<Assembly>(BuiltinAssemblies);
+        this.Options.ReferencedAssemblies?.Let(assemblies.AddAll);
+        var typeGroups = new Dictionary<string, string>();
+        foreach (var name in BuiltinImportList)
+            ImportTypeGroupsFromModule(name, typeGroups);
+        this.Options.ImportedNamespaces?.Let(it =>
+        {
+            foreach (var name in it)
+                ImportTypeGroupsFromModule(name, typeGroups);
+        });
+        var configurer = new OptionsConfigurer { owner = this, aliases = new(), aliasValues = new() };
+        this.Options.ImportedTypes?.Let(it =>
+        {
+            foreach (var type in it)
+            {
+                assemblies.Add(type.Assembly);
+                if (string.IsNullOrEmpty(type.Namespace))
+                    continue;
+                ImportTypeGroupsFromModule(type.Namespace, typeGroups);
+                new AliasRegistrar { type = type, configurer = configurer }.RegisterAlias(type.Namespace);
+            }
+        });
+        configurer.AddPreScripts(typeGroups);
+        configurer.AddPostScripts(typeGroups);
+
+        // prepare members exposed to script
+        this.application = new CybeLor.AppSuite.Scripting.Application(this.Application);
+        this.assemblies = assemblies;
+        this.extraTypeMemberGroups = typeGroups;
+        this.typeResolver = new TypeResolver
+        {
+            MemberFilter = MemberNameCache.Instance.Accept,
+            MemberNameCreator = MemberNameCache.Instance.GetNameAliases,
+        };
+        return [];
+    }
+
+
     // Convert from CLR member name to camel-case one.
     static string ConvertToCamelCase(string name)
     {
@@ -120,6 +173,52 @@ class JintScript : ScriptBase
         // Any prepared engine is dropped so that it is never handed out after disposal.
         this.engine = null;
         base.Dispose(disposing);
+    }
+
+
+    // Run script.
+    protected override object? ExecuteCore(IContext context, CancellationToken cancellationToken)
+    {
+        // bind the names which C# scripts see, except IsCancellationRequested which is a property there
+        var configurer = new OptionsConfigurer { owner = this, cancellationToken = cancellationToken };
+        var options = new Options().Also(configurer.ConfigureOptions).Configure(engine =>
+        {
+            engine.SetValue("App", this.application);
+            engine.SetValue("CancellationToken", cancellationToken);
+            engine.SetValue("Context", context);
+            engine.SetValue("LogDebug", new Action<object?>(it => context.Logger.LogDebug("{obj}", it)));
+            engine.SetValue("LogError", new Action<object?>(it => context.Logger.LogError("{obj}", it)));
+            engine.SetValue("LogInfo", new Action<object?>(it => context.Logger.LogInformation("{obj}", it)));
+            engine.SetValue("LogTrace", new Action<object?>(it => context.Logger.LogTrace("{obj}", it)));
+            engine.SetValue("LogWarning", new Action<object?>(it => context.Logger.LogWarning("{obj}", it)));
+        });
+
+        // run
+        if (!this.ScriptManager.BeginScriptContext())
+            throw new ScriptException("Failed to begin script context.", -1, -1, null);
+        try
+        {
+            // The engine runs the script text while it is created, so options and engine are taken
+            // together.
+            this.Lock(() =>
+            {
+                this.options = options;
+                return this.TakeOrCreateEngine();
+            });
+            return null;
+        }
+        catch (ExecutionCanceledException)
+        {
+            throw new OperationCanceledException(cancellationToken);
+        }
+        catch (JavaScriptException ex)
+        {
+            throw new ScriptException(ex.Message, ex.Location.Start.Line, ex.Location.Start.Column, ex);
+        }
+        finally
+        {
+            this.ScriptManager.EndScriptContext();
+        }
     }
 
 

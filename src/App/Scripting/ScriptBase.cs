@@ -374,6 +374,7 @@ namespace App.Scripting
 		/// </summary>
 		/// <returns><see cref="ScriptManagerImpl"/>.</returns>
 		protected ScriptManagerImpl GetScriptManager() => this.manager;
+		protected ScriptManagerImpl ScriptManager => this.GetScriptManager();
 
 
 		/// <summary>
@@ -439,6 +440,62 @@ namespace App.Scripting
 		/// Get options for script running.
 		/// </summary>
 		public ScriptOptions Options { get =>  this.options; }
+
+
+		/// <summary>
+		/// Run script, compiling it first when needed.
+		/// </summary>
+		/// <param name="context">Context of running.</param>
+		/// <param name="cancellationToken"><see cref="CancellationToken"/>.</param>
+		/// <returns>Result of script.</returns>
+		public Task<object?> RunAsync(IContext context, CancellationToken cancellationToken) =>
+			this.RunAsync<object?>(context, cancellationToken);
+
+
+		/// <summary>
+		/// Run script, compiling it first when needed, and get its result as given type.
+		/// </summary>
+		/// <param name="context">Context of running.</param>
+		/// <param name="cancellationToken"><see cref="CancellationToken"/>.</param>
+		/// <returns>Result of script, converted when a number type is asked.</returns>
+		public async Task<TResult?> RunAsync<TResult>(IContext context, CancellationToken cancellationToken)
+		{
+			// compile
+			this.VerifyDisposed();
+			if (!await this.CompileAsync(cancellationToken))
+			{
+				this.PrintLatestCompilationError(context);
+				return default;
+			}
+
+			// run
+			object? result;
+			this.manager.OnScriptRunningStarted();
+			try
+			{
+				result = await new Task<object?>(() => this.ExecuteCore(context, cancellationToken)).Also(it => it.Start(executionTaskFactory.Scheduler));
+				this.hasRuntimeError = false;
+			}
+			catch (Exception ex) when (!(ex is OperationCanceledException && cancellationToken.IsCancellationRequested))
+			{
+				this.hasRuntimeError = true;
+				this.PrintScriptError(context, ex);
+				throw;
+			}
+			finally
+			{
+				this.manager.OnScriptRunningCompleted();
+			}
+
+			// convert result
+			if (result is null)
+				return default;
+			if (result is TResult typedResult)
+				return typedResult;
+			if (IsScriptNumberType(typeof(TResult)))
+				return (TResult?)ConvertToScriptNumbers(result, typeof(TResult));
+			return (TResult)result;
+		}
 
 
 		/// <summary>

@@ -1,7 +1,10 @@
+using App.Scripting;
 using CybeLor.AppSuite.Scripting;
 using CybeLor.Collections;
 using CybeLor.Logging;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp.Scripting;
+using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -18,7 +21,7 @@ namespace CybeLor.AppSuite.Scripting
     /// <summary>
     /// Script for native compilation.
     /// </summary>
-    partial class RoslynBasedScriptImpl : BaseScriptImpl
+    partial class RoslynBasedScriptImpl : ScriptBase
     {
         // Static fields.
         [ThreadStatic]
@@ -79,11 +82,12 @@ namespace CybeLor.AppSuite.Scripting
         }
 
         // Compile script.
-        protected override IList<ICompilationResult> Compile(CancellationToken cancellationToken)
+        protected override IList<ICompilationResult> CompileCore(CancellationToken cancellationToken)
         {
             // prepare namespaces and types
             var compilationNamespaces = new HashSet<string>().Also(this.SetupCompilationNamespaces);
             var compilationTypes = new HashSet<Type>().Also(this.SetupCompilationTypes);
+            var ignoredDiagnosticIds = new HashSet<string>();
 
             // check assemblies
             var asmRefs = new List<MetadataReference>(Microsoft.CodeAnalysis.Scripting.ScriptOptions.Default.MetadataReferences).Also((mutableAsmRefs) =>
@@ -124,21 +128,21 @@ namespace CybeLor.AppSuite.Scripting
                     if (File.Exists(filePath))
                     {
                         mutableAsmRefs.Add(MetadataReference.CreateFromFile(filePath));
-                        compilationNamespaces.Add("CS0518");
-                        compilationNamespaces.Add("CS1729");
+                        ignoredDiagnosticIds.Add("CS0518");
+                        ignoredDiagnosticIds.Add("CS1729");
                     }
                     filePath = Path.Combine(dir, "System.Runtime.dll");
                     if (File.Exists(filePath))
                     {
                         mutableAsmRefs.Add(MetadataReference.CreateFromFile(filePath));
-                        compilationNamespaces.Add("CS1752");
+                        ignoredDiagnosticIds.Add("CS1752");
                     }
                     filePath = Path.Combine(dir, "netstandard.dll");
                     if (File.Exists(filePath))
                     {
                         mutableAsmRefs.Add(MetadataReference.CreateFromFile(filePath));
-                        compilationNamespaces.Add("CS1703");
-                        compilationNamespaces.Add("CS1704");
+                        ignoredDiagnosticIds.Add("CS1703");
+                        ignoredDiagnosticIds.Add("CS1704");
                     }
                     filePath = Path.Combine(dir, "CybeLor.AppBase.Core.dll");
                     if (File.Exists(filePath))
@@ -153,7 +157,7 @@ namespace CybeLor.AppSuite.Scripting
                     if (File.Exists(filePath))
                     {
                         mutableAsmRefs.Add(MetadataReference.CreateFromFile(filePath));
-                        compilationNamespaces.Add("MEL0001");
+                        ignoredDiagnosticIds.Add("MEL0001");
                     }
                 }
                 else
@@ -207,15 +211,14 @@ namespace CybeLor.AppSuite.Scripting
                 codeBuilder.AppendLine();
             }
             codeBuilder.Append(scriptCode);
-            // Counts the user's own lines, so diagnostics that fall in the code appended after the
-            // script can be dropped below. A source without '\n' counts as one line.
+            // Counts the user's own lines, so diagnostics that fall past the script can be dropped
+            // below. A source without '\n' counts as one line.
             var scriptLineCount = 1;
             for (int i = scriptCode.Length - 1; i >= 0; --i)
             {
                 if (scriptCode[i] == '\n')
                     ++scriptLineCount;
             }
-            AppendSpecialCode(codeBuilder);
 
             // create script
             var scriptObj = this.Language switch
@@ -268,7 +271,7 @@ namespace CybeLor.AppSuite.Scripting
                 foreach (var diag in compilationDiags)
                 {
                     // ignore specific warning
-                    if (diag.IsSuppressed || diag.Id == "CS1998")
+                    if (diag.IsSuppressed || diag.Id == "CS1998" || ignoredDiagnosticIds.Contains(diag.Id))
                         continue;
 
                     // check type of compilation diagnostics
@@ -323,9 +326,8 @@ namespace CybeLor.AppSuite.Scripting
                             });
                         }
                     });
-                    // Drops diagnostics whose end lies past the user's last line, meaning they
-                    // come from the appended runner method. Diagnostics without a source location
-                    // keep -1 and are never dropped here.
+                    // Drops diagnostics whose end lies past the user's last line. Diagnostics
+                    // without a source location keep -1 and are never dropped here.
                     if (endErrorLine > scriptLineCount)
                         continue;
 
@@ -376,23 +378,6 @@ namespace CybeLor.AppSuite.Scripting
             }
         }
 
-        // Append special code according to language.
-        void AppendSpecialCode(StringBuilder codeBuilder)
-        {
-            // Puts the generated method on its own line, so it never shares a line with the user's
-            // last line, which keeps the line-count filter valid.
-            codeBuilder.AppendLine();
-            switch (this.Language)
-            {
-                case ScriptLanguage.CSharp10OrEarlier:
-                case ScriptLanguage.CSharp11OrLater:
-                    // Entry point that the runner looks up by name through reflection. Its name
-                    // must match the lookup in RunCore.
-                    codeBuilder.Append(@"public static async global::System.Threading.Tasks.Task<object?> _CybeLorApp_RunScriptAsync(RoslynBasedScriptGlobals<IContext> _) => await RunAsync();");
-                    break;
-            }
-        }
-
         // Dispose.
         protected override void Dispose(bool disposing)
         {
@@ -408,10 +393,10 @@ namespace CybeLor.AppSuite.Scripting
         }
 
         // Name of logger category.
-        protected override string LoggerCategoryName => "RoslynBasedScript";
+        protected override string GetDisplayName() => "RoslynBasedScript";
 
         // Run script.
-        protected override object? RunCore(IContext context, CancellationToken cancellationToken)
+        protected override object? ExecuteCore(IContext context, CancellationToken cancellationToken)
         {
             // load assembly
             Exception? loadException = null;
@@ -434,11 +419,11 @@ namespace CybeLor.AppSuite.Scripting
             {
                 foreach (var type in assembly.ExportedTypes)
                 {
-                    // Script code is compiled into a type with this name, which holds the
-                    // generated entry method.
-                    if (type.Name == "<>__ScriptContainer")
+                    // Script code is compiled into the submission type, whose factory takes the
+                    // submission array (globals first) and runs the script.
+                    if (type.Name == "Submission#0")
                     {
-                        method = type.GetMethod("_CybeLorApp_RunScriptAsync", BindingFlags.Static | BindingFlags.Public);
+                        method = type.GetMethod("<Factory>", BindingFlags.Static | BindingFlags.Public);
                         break;
                     }
                 }
@@ -447,7 +432,7 @@ namespace CybeLor.AppSuite.Scripting
                 this.scriptRunMethod = new(method);
             }
 
-            // build parameters
+            // build submission array
             var parameters = new object?[2];
             parameters[0] = runner;
 
@@ -474,10 +459,10 @@ namespace CybeLor.AppSuite.Scripting
                 {
                     // The expression is built once and shared by all instances. Creation is locked
                     // on the type so concurrent failures do not each build a compiled regex.
-                    errStackTraceRegex ??= new Regex(@"^..\((?<line>\d+),(?<col>\d+)\)", RegexOptions.Compiled);
+                    errStackTraceRegex ??= new Regex(@" in :line (?<line>\d+)", RegexOptions.Compiled);
                 }
-                // Scans the stack trace top-down and stops at the first line matching the position
-                // pattern. If none matches, the position stays -1.
+                // Scans the stack trace top-down and stops at the first frame of script code, which
+                // has no file name. If none matches, the position stays -1.
                 while (errLine != null)
                 {
                     var match = errStackTraceRegex.Match(errLine);
@@ -501,7 +486,7 @@ namespace CybeLor.AppSuite.Scripting
         }
 
         // Share.
-        public override BaseScriptImpl Share() => new RoslynBasedScriptImpl(this);
+        public override ScriptBase Share() => new RoslynBasedScriptImpl(this);
 
         // Load compiled assembly.
         Assembly? LoadAssembly(object lockObj)

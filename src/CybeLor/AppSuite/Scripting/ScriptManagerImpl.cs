@@ -197,16 +197,21 @@ namespace CybeLor.AppSuite.Scripting
 	        // and options are not used in that case.
 	        if (string.IsNullOrWhiteSpace(source))
 		        return this.CreateEmptyScript(language);
-	        // Python2 and Python3 share CompiledScript. Any language not listed throws.
+	        // Python2 and Python3 share PythonScriptContext. Any language not listed throws.
 	        return language switch
 	        {
 		        ScriptLanguage.Python2 or
-		        ScriptLanguage.Python3 => new CompiledScript(this, language, source, isTemplate, options),
+		        ScriptLanguage.Python3 => new A.PythonScriptContext(this, source, isTemplate, options),
 		        ScriptLanguage.JavaScript => new JintScript(this, source, isTemplate, options),
-		        ScriptLanguage.CSharp => new ScriptEngineScript(this, source, isTemplate, options),
+		        ScriptLanguage.CSharp => new RoslynBasedScriptImpl(this, language, source, isTemplate, options),
 		        _ => throw new ArgumentException($"Unsupported language: {language}.")
 	        };
         }
+
+
+        // Create empty script of given language.
+        IScript CreateEmptyScript(ScriptLanguage language) =>
+	        new EmptyScript(this.Application, language);
 
 
         /// <summary>
@@ -257,7 +262,7 @@ namespace CybeLor.AppSuite.Scripting
 			};
 			
 			// setup custom styles and resources
-			this.Application.AddCustomResource(new ResourceInclude(new Uri("resm:CybeLor.AppSuite.Scripting.UI.Styles.ScriptAssemblies.axaml")) { Source = new Uri($"avares://CybeLor.AppSuite.Scripting/UI/Styles.xaml", UriKind.Relative) });
+			this.Application.AddCustomResource(new ResourceInclude(new Uri("resm:CybeLor.AppSuite.Scripting.UI.Styles.ScriptAssemblies.axaml")) { Source = new Uri($"avares://CybeLor.AppSuite.Scripting/UI/Styles.xaml") });
 			// The handlers above fire only on later changes, so the current theme and culture are
 			// applied once here.
 			this.UpdateScriptAssembliesStyle();
@@ -293,7 +298,7 @@ namespace CybeLor.AppSuite.Scripting
 					{
 						// Compiling a throwaway script prepares the environment before the first
 						// real script. The script is disposed after compiling.
-						using var script = new CompiledScript(this, ScriptLanguage.Python2, "System.Console.WriteLine(\"NameckDamn1234\");", false, default);
+						using var script = new RoslynBasedScriptImpl(this, ScriptLanguage.CSharp, "System.Console.WriteLine(\"NameckDamn1234\");", false, default);
 						await script.CompileAsync(CancellationToken.None);
 					}
 					catch (Exception ex)
@@ -651,7 +656,7 @@ namespace CybeLor.AppSuite.Scripting
 	        // neither Japanese nor Chinese loads Strings.en.axaml.
 	        var uiCultureResource = new ResourceInclude(new Uri("resm:CybeLor.AppSuite.Scripting.UI.Styles.ScriptAssemblies.axaml"))
 	        {
-		        Source = new Uri($"avares://CybeLor.AppSuite.Scripting/UI/Strings.{resourceLocale}.axaml", UriKind.Relative)
+		        Source = new Uri($"avares://CybeLor.AppSuite.Scripting/UI/Strings.{resourceLocale}.axaml")
 	        };
 	        this.scriptAssembliesUiCultureResourceToken = this.Application.AddCustomResource(uiCultureResource);
 	        // Recorded only after the resource is added, so if loading throws, the next culture
