@@ -9,7 +9,9 @@ public class ManagerTests
     [AvaloniaFact]
     public void InitializeAsync_AddsStringsAndBrushes()
     {
-        _ = TestApp.Manager;
+        var m = TestApp.Manager;
+        Assert.Same(m.Application, TestApp.App);
+        Assert.NotNull(TestApp.App.GetString("Script.Error.Format3"));
         Assert.Equal("{0} ({1}, {2})", TestApp.App.GetString("ScriptCompilationResult.PositionLineColumn"));
         Assert.NotNull(TestApp.App.FindResourceOrDefault<IBrush>("Brush/ScriptCompilationResult.Warning"));
     }

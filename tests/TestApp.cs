@@ -6,6 +6,7 @@ using CybeLor.AppSuite.Scripting;
 
 [assembly: AvaloniaTestApplication(typeof(CybeLor.AppSuite.Scripting.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace CybeLor.AppSuite.Scripting.Tests;
 

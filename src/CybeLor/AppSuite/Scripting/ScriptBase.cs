@@ -370,9 +370,10 @@ namespace CybeLor.AppSuite.Scripting
                         // at 1 and counts '\n' characters.
                         if (codeBuilder.Length > 0)
                             codeBuilder.AppendLine();
-                        // Produces "using static Namespace.Type;". Types without a namespace are
-                        // skipped because this form needs one.
-                        codeBuilder.AppendFormat("using static {1}.{0};", type.Name, @namespace);
+                        // Produces "using static Namespace.Type; using Type = Namespace.Type;", so
+                        // both the type and its static members are usable by simple name. Types
+                        // without a namespace are skipped because this form needs one.
+                        codeBuilder.AppendFormat("using static {1}.{0}; using {0} = {1}.{0};", type.Name, @namespace);
                     }
                     break;
             }
