@@ -23,13 +23,19 @@ namespace CybeLor.AppSuite
         ILoggerFactory? loggerFactory;
         PropertyChangedEventHandler? propertyChanged;
         SynchronizationContext? synchronizationContext;
+        volatile ThemeVariant themeVariant = ThemeVariant.Light;
 
         /// <summary>
         /// Initialize new <see cref="AppSuiteApplication"/> instance.
         /// </summary>
         public AppSuiteApplication()
         {
-            this.ActualThemeVariantChanged += (_, _) => this.propertyChanged?.Invoke(this, new(nameof(EffectiveThemeMode)));
+            // The variant is kept in a field so that strings and resources can be found from any thread.
+            this.ActualThemeVariantChanged += (_, _) =>
+            {
+                this.themeVariant = this.ActualThemeVariant;
+                this.propertyChanged?.Invoke(this, new(nameof(EffectiveThemeMode)));
+            };
         }
 
         /// <inheritdoc/>
@@ -70,11 +76,11 @@ namespace CybeLor.AppSuite
         }
 
         /// <inheritdoc/>
-        public ThemeMode EffectiveThemeMode => this.ActualThemeVariant == ThemeVariant.Dark ? ThemeMode.Dark : ThemeMode.Light;
+        public ThemeMode EffectiveThemeMode => this.themeVariant == ThemeVariant.Dark ? ThemeMode.Dark : ThemeMode.Light;
 
         /// <inheritdoc/>
         public T? FindResourceOrDefault<T>(object key, T? defaultValue = default) =>
-            this.TryGetResource(key, this.ActualThemeVariant, out var value) && value is T typedValue ? typedValue : defaultValue;
+            this.TryGetResource(key, this.themeVariant, out var value) && value is T typedValue ? typedValue : defaultValue;
 
         /// <inheritdoc/>
         public string GetFormattedString(string key, params object?[] args) =>
@@ -92,6 +98,7 @@ namespace CybeLor.AppSuite
         public override void Initialize()
         {
             this.Styles.Add(new FluentTheme());
+            this.themeVariant = this.ActualThemeVariant;
             this.synchronizationContext = new AvaloniaSynchronizationContext();
         }
 

@@ -83,9 +83,9 @@ class JintScript : ScriptBase
         {
             Engine.PrepareScript(this.finalScriptText);
         }
-        catch (Acornima.ParseErrorException ex)
+        catch (ScriptPreparationException ex) when (ex.InnerException is Acornima.ParseErrorException parseError)
         {
-            return [new CompilationResult(CompilationResultType.Error, ex.Description, ex.LineNumber, ex.Column - 1)];
+            return [new CompilationResult(CompilationResultType.Error, parseError.Description, parseError.LineNumber, parseError.Column)];
         }
 
         // collect assemblies and groups of imported types
