@@ -124,7 +124,7 @@ internal class PythonScriptContext : ScriptBase
 
 
     // Constructor.
-    public PythonScriptContext(ScriptManagerImpl scriptManager, string name, bool isInteractive, ScriptOptions options) : base(scriptManager, ScriptLanguage.PythonScript, name, isInteractive, options)
+    public PythonScriptContext(ScriptManagerImpl scriptManager, ScriptLanguage language, string name, bool isInteractive, ScriptOptions options) : base(scriptManager, language, name, isInteractive, options)
     { }
 
 

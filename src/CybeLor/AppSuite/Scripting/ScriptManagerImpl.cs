@@ -201,7 +201,7 @@ namespace CybeLor.AppSuite.Scripting
 	        return language switch
 	        {
 		        ScriptLanguage.Python2 or
-		        ScriptLanguage.Python3 => new A.PythonScriptContext(this, source, isTemplate, options),
+		        ScriptLanguage.Python3 => new A.PythonScriptContext(this, language, source, isTemplate, options),
 		        ScriptLanguage.JavaScript => new JintScript(this, source, isTemplate, options),
 		        ScriptLanguage.CSharp => new RoslynBasedScriptImpl(this, language, source, isTemplate, options),
 		        _ => throw new ArgumentException($"Unsupported language: {language}.")
