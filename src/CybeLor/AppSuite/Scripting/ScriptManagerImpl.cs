@@ -88,9 +88,9 @@ namespace CybeLor.AppSuite.Scripting
 		        // arriving from here on schedules another pass instead of being lost. Polling
 		        // repeats every 1000 ms while scripts run or loading is at least 0.01.
 		        var runningCount = this.runningScriptCount;
-		        // Fraction of logging threads that are busy. For example, 2 busy out of a maximum
-		        // of 8 gives 0.25.
-		        var scriptRunningLoading = (double)ScriptBase.loggingTaskFactory.BusyThreadCount / ScriptBase.loggingTaskFactory.MaximumConcurrencyLevel;
+		        // Fraction of script execution threads that are busy. For example, 4 busy out of a
+		        // maximum of 16 gives 0.25.
+		        var scriptRunningLoading = (double)ScriptBase.executionTaskFactory.BusyThreadCount / ScriptBase.executionTaskFactory.MaximumConcurrencyLevel;
 		        
 		        // update properties
 		        if (this.RunningScriptCount != runningCount)
