@@ -14,6 +14,8 @@ using CybeLor.Threading;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Input;
 
 namespace CybeLor.AppSuite.Controls
 {
@@ -125,6 +127,8 @@ namespace CybeLor.AppSuite.Controls
 				// monitor context menu
 				it.ContextMenu?.Let(contextMenu =>
 				{
+					// The menu's commands are members of this viewer.
+					contextMenu.DataContext = this;
 					contextMenu.Closed += (_, _) =>
 					{
 						// If a button is still down, the release handler deals with the selection
@@ -137,6 +141,28 @@ namespace CybeLor.AppSuite.Controls
 					};
 				});
 			});
+		}
+
+
+		/// <summary>
+		/// Command to copy text of the selected result to the clipboard.
+		/// </summary>
+		public ICommand CopyCompilationResultCommand => field ??= new CopyCommand(this);
+
+
+		// Command which copies text of the selected result.
+		sealed class CopyCommand(ScriptCompilationResultsViewer viewer) : ICommand
+		{
+			public event EventHandler? CanExecuteChanged { add { } remove { } }
+			public bool CanExecute(object? parameter) => true;
+			public void Execute(object? parameter)
+			{
+				if (viewer.compilationResultListBox.SelectedItem is ICompilationResult result
+					&& ResultTextConverter.Convert(result, typeof(string), null, CultureInfo.CurrentCulture) is string text)
+				{
+					TopLevel.GetTopLevel(viewer)?.Clipboard?.SetTextAsync(text);
+				}
+			}
 		}
 
 

@@ -49,9 +49,10 @@ public class ScriptEditor : TextBox
 			lineEnd = text.Length;
 		var start = Math.Min(lineStart + Math.Max(0, column), lineEnd);
 		var end = Math.Min(start + Math.Max(0, length), text.Length);
+		// Moving the caret clears the selection, so it goes first.
+		this.CaretIndex = end;
 		this.SelectionStart = start;
 		this.SelectionEnd = end;
-		this.CaretIndex = end;
 	}
 
 
