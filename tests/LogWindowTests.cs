@@ -17,7 +17,8 @@ public class LogWindowTests
     [AvaloniaFact]
     public async Task LogWindow_ShowsColouredLines_AndIsReusedUntilClosed()
     {
-        var manager = TestApp.Manager;
+        // A manager of its own, so that the window lists only this test's entry.
+        var manager = new ScriptManagerImpl(TestApp.App);
         manager.CreateScriptLogger("window").LogWarning("shown");
         manager.OpenLogWindow();
         var window = OpenedWindow(manager)!;
