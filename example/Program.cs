@@ -11,7 +11,7 @@ using Example;
 
 // Usage: Example <language> <file>   or   Example --test
 var isTesting = args.Contains("--test");
-AppBuilder.Configure(() => new AppSuiteApplication { IsTestingMode = isTesting })
+AppBuilder.Configure(() => new AppSuiteApplication { IsDebugMode = isTesting, IsTestingMode = isTesting })
     .UsePlatformDetect()
     .Start((app, _) =>
     {

@@ -91,6 +91,10 @@ namespace CybeLor.AppSuite
             this.FindResourceOrDefault<string>(key, defaultValue);
 
         /// <inheritdoc/>
+        public NotificationIconColor GetNotificationIcon() =>
+            OperatingSystem.IsMacOS() && this.EffectiveThemeMode == ThemeMode.Light ? NotificationIconColor.Black : NotificationIconColor.White;
+
+        /// <inheritdoc/>
         public string GetStringNonNull(string key, string defaultValue = "") =>
             this.GetString(key, defaultValue) ?? defaultValue;
 
@@ -98,6 +102,9 @@ namespace CybeLor.AppSuite
         public override void Initialize()
         {
             this.Styles.Add(new FluentTheme());
+            // Strings of the framework: names of notification icon colours.
+            foreach (var name in Enum.GetNames<NotificationIconColor>())
+                this.Resources[name] = name;
             this.themeVariant = this.ActualThemeVariant;
             this.synchronizationContext = new AvaloniaSynchronizationContext();
         }

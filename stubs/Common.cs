@@ -73,9 +73,25 @@ namespace CybeLor
         string? GetString(string key, string? defaultValue = null);
 
         /// <summary>
+        /// Get colour of icon which suits the system's notification area.
+        /// </summary>
+        NotificationIconColor GetNotificationIcon();
+
+        /// <summary>
         /// Whether the application runs in debug mode.
         /// </summary>
         bool IsDebugMode { get; }
+    }
+
+    /// <summary>
+    /// Colour of notification icon.
+    /// </summary>
+    public enum NotificationIconColor
+    {
+        /// <summary>Black icon, for light notification areas.</summary>
+        Black,
+        /// <summary>White icon, for dark notification areas.</summary>
+        White,
     }
 
     /// <summary>

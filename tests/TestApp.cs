@@ -14,7 +14,7 @@ namespace CybeLor.AppSuite.Scripting.Tests;
 public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure(() => new AppSuiteApplication { IsTestingMode = true }).UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure(() => new AppSuiteApplication { IsDebugMode = true, IsTestingMode = true }).UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
     static ScriptManagerImpl? manager;
 

@@ -20,6 +20,9 @@ public class Application : IApplication
 	public CultureInfo CultureInfo => this.app.CultureInfo;
 
 	/// <inheritdoc/>
+	public NotificationIconColor GetNotificationIcon() => this.app.GetNotificationIcon();
+
+	/// <inheritdoc/>
 	public string? GetString(string key, string? defaultValue = null) => this.app.GetString(key, defaultValue);
 
 	/// <inheritdoc/>

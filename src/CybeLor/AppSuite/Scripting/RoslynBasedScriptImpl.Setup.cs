@@ -6,7 +6,8 @@ namespace CybeLor.AppSuite.Scripting;
 
 partial class RoslynBasedScriptImpl
 {
-	// Namespaces which every C# script imports, all in assemblies that Roslyn references by default.
+	// Namespaces which every C# script imports: in assemblies that Roslyn references by default, and
+	// the logging abstractions which the module ships with and references from the application's directory.
 	static readonly string[] DefaultNamespaces =
 	[
 		"System",
@@ -14,6 +15,7 @@ partial class RoslynBasedScriptImpl
 		"System.Text",
 		"System.Threading",
 		"System.Threading.Tasks",
+		"Microsoft.Extensions.Logging",
 	];
 
 

@@ -566,6 +566,13 @@ namespace CybeLor.AppSuite.Scripting
         public bool IsCancellationRequested => this.CancellationToken.IsCancellationRequested;
 
         /// <summary>
+        /// Check whether logs of given level are written or not.
+        /// </summary>
+        /// <param name="level">Level of log.</param>
+        /// <returns>True if logs of the level are written.</returns>
+        public bool IsLoggingLevelEnabled(LogLevel level) => this.Context.Logger.IsEnabled(level);
+
+        /// <summary>
         /// Write error log.
         /// </summary>
         /// <param name="obj">Object to be written as error log.</param>

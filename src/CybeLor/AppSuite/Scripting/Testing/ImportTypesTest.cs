@@ -29,22 +29,22 @@ class ImportTypesTest
             // CSharp
             ScriptLanguage.CSharp => """
                 var instance = new CybeLor.AppSuite.Scripting.Testing.MockClrType();
-                context.Data["TestMethodResult"] = instance.TestMethod();
-                context.Data["IsTestMethodCalled"] = instance.IsTestMethodCalled;
+                Context.Data["TestMethodResult"] = instance.TestMethod();
+                Context.Data["IsTestMethodCalled"] = instance.IsTestMethodCalled;
                 """,
             // Python
             ScriptLanguage.Python => """
                 instance = CybeLor.AppSuite.Scripting.Testing.MockClrType.__new__(CybeLor.AppSuite.Scripting.Testing.MockClrType)
-                context.Data["TestMethodResult"] = instance.TestMethod()
-                context.Data["IsTestMethodCalled"] = instance.IsTestMethodCalled
+                Context.Data["TestMethodResult"] = instance.TestMethod()
+                Context.Data["IsTestMethodCalled"] = instance.IsTestMethodCalled
                 """.TrimIndents(),
             // JavaScript
             ScriptLanguage.Javascript or 
             // TypeScript
             ScriptLanguage.Typescript => """
                 const instance = new CybeLor.AppSuite.Scripting.Testing.MockClrType();
-                context.Data.set("TestMethodResult", instance.TestMethod());
-                context.Data.set("IsTestMethodCalled", instance.IsTestMethodCalled);
+                Context.data["TestMethodResult"] = instance.testMethod();
+                Context.data["IsTestMethodCalled"] = instance.isTestMethodCalled;
                 """.TrimIndents(),
             _ => throw new NotImplementedException($"Unsupported language: {language}.")
         }
