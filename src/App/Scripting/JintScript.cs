@@ -179,7 +179,8 @@ class JintScript : ScriptBase
     // Run script.
     protected override object? ExecuteCore(IContext context, CancellationToken cancellationToken)
     {
-        // bind the names which C# scripts see, except IsCancellationRequested which is a property there
+        // bind the names which C# scripts see, except IsCancellationRequested (a property there) and
+        // IsLoggingLevelEnabled (which takes a LogLevel there)
         var configurer = new OptionsConfigurer { owner = this, cancellationToken = cancellationToken };
         var options = new Options().Also(configurer.ConfigureOptions).Configure(engine =>
         {

@@ -374,6 +374,9 @@ namespace App.Scripting
 		/// </summary>
 		/// <returns><see cref="ScriptManagerImpl"/>.</returns>
 		protected ScriptManagerImpl GetScriptManager() => this.manager;
+		/// <summary>
+		/// <see cref="ScriptManagerImpl"/> which created the script.
+		/// </summary>
 		protected ScriptManagerImpl ScriptManager => this.GetScriptManager();
 
 
