@@ -435,7 +435,7 @@ namespace App.Scripting
 			var loggerFactory = this.Application.LoggerFactory;
 			var resourceName = this.GetDisplayName();
 			var idInt = this.GetInstanceId();
-			return loggerFactory.CreateLogger($"{resourceName}[{idInt}").Also(it => this.logger = it);
+			return loggerFactory.CreateLogger($"{resourceName}[{idInt}]").Also(it => this.logger = it);
 		}));
 
 
