@@ -228,7 +228,7 @@ namespace CybeLor
             /// </summary>
             public ChineseVariant ChineseVariant => cultureInfo.Name.ToLowerInvariant() switch
             {
-                "zh-tw" or "zh-hk" or "zh-mo" or "zh-hant" => ChineseVariant.Traditional,
+                "zh-tw" or "zh-hk" or "zh-mo" => ChineseVariant.Traditional,
                 var name when name.StartsWith("zh-hant") => ChineseVariant.Traditional,
                 _ => ChineseVariant.Simplified,
             };

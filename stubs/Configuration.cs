@@ -1,6 +1,4 @@
 // Stands in for the app framework: settings that the scripting module reads.
-using System.Collections.Concurrent;
-
 namespace CybeLor.Configuration
 {
     /// <summary>
@@ -16,23 +14,14 @@ namespace CybeLor.Configuration
     }
 
     /// <summary>
-    /// Settings which store values in memory.
+    /// Settings with nothing stored: each reads as its key's default value.
     /// </summary>
     public class Settings
     {
-        readonly ConcurrentDictionary<string, object?> values = new();
-
         /// <summary>
-        /// Get the stored value, or the key's default value.
+        /// Get the value of the setting, which is the key's default value.
         /// </summary>
-        public T GetValueOrDefault<T>(SettingKey<T> key) =>
-            this.values.TryGetValue(key.Name, out var value) && value is T typedValue ? typedValue : key.DefaultValue;
-
-        /// <summary>
-        /// Store a value.
-        /// </summary>
-        public void SetValue<T>(SettingKey<T> key, T value) =>
-            this.values[key.Name] = value;
+        public T GetValueOrDefault<T>(SettingKey<T> key) => key.DefaultValue;
     }
 }
 
