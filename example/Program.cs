@@ -30,10 +30,11 @@ AppBuilder.Configure(() => new AppSuiteApplication { IsDebugMode = isTesting, Is
                 cts.Cancel();
                 return;
             }
-            var window = CreateWindow(manager, File.ReadAllText(args[1]), out var editor);
+            var text = File.ReadAllText(args[1]);
+            var window = CreateWindow(manager, text, out var editor);
             window.Closed += (_, _) => cts.Cancel();
             window.Show();
-            await CompileAndRunAsync(manager, Enum.Parse<ScriptLanguage>(args[0], true), args[1], editor);
+            await CompileAndRunAsync(manager, Enum.Parse<ScriptLanguage>(args[0], true), args[1], text, editor);
         });
         app.Run(cts.Token);
         Environment.Exit(exitCode);
@@ -56,14 +57,14 @@ static Window CreateWindow(ScriptManagerImpl manager, string source, out ScriptE
 }
 
 // Compile and run the script, showing and printing what happens.
-static async Task CompileAndRunAsync(ScriptManagerImpl manager, ScriptLanguage language, string path, ScriptEditor editor)
+static async Task CompileAndRunAsync(ScriptManagerImpl manager, ScriptLanguage language, string path, string text, ScriptEditor editor)
 {
     IScript script;
     try
     {
         script = path.EndsWith(".json", StringComparison.OrdinalIgnoreCase)
-            ? manager.LoadScript(JsonDocument.Parse(File.ReadAllText(path)).RootElement, default)
-            : manager.CreateScript(language, File.ReadAllText(path), default);
+            ? manager.LoadScript(JsonDocument.Parse(text).RootElement, default)
+            : manager.CreateScript(language, text, default);
     }
     catch (Exception ex)
     {
