@@ -119,6 +119,7 @@ internal class PythonScriptContext : ScriptBase
     readonly HashSet<string> additionalVariableNames = [];
     readonly List<Type> builtInClassTypes = [];
     volatile CompiledCode? compiledCode;
+    volatile int sourceLineCount;
     volatile int sourceStartLine;
     volatile string? sourceWithFunction;
 
@@ -131,9 +132,11 @@ internal class PythonScriptContext : ScriptBase
     // Copy constructor.
     PythonScriptContext(PythonScriptContext context) : base(context)
     {
-        // Only the wrapped source is copied; the share compiles its own code and gathers its own
-        // imports.
+        // Only the wrapped source and its line counts are copied; the share compiles its own code
+        // and gathers its own imports.
         this.sourceWithFunction = context.sourceWithFunction;
+        this.sourceLineCount = context.sourceLineCount;
+        this.sourceStartLine = context.sourceStartLine;
     }
 
 
@@ -176,6 +179,7 @@ internal class PythonScriptContext : ScriptBase
             // The wrapped source starts with one header line, which error positions are later
             // offset by.
             this.sourceStartLine = 1;
+            this.sourceLineCount = sourceLineCount;
             this.sourceWithFunction = stringBuilder.ToString();
         }
         
@@ -200,7 +204,7 @@ internal class PythonScriptContext : ScriptBase
             var scriptSource = engine.CreateScriptSourceFromString(this.sourceWithFunction);
 
             // compile
-            var errorListener = new ErrorListener(sourceLineCount);
+            var errorListener = new ErrorListener(this.sourceLineCount);
             var compiledCode = scriptSource.Compile(errorListener);
 
             // check cancellation
