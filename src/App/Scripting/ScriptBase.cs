@@ -233,6 +233,7 @@ namespace App.Scripting
 					{
 						new CompilationResult(CompilationResultType.Error, $"{ex.GetType().Name}: {ex.Message}", -1, -1)
 					}.AsReadOnly();
+					this.hasCompilationError = true;
 				}
 				finally
 				{
@@ -359,7 +360,7 @@ namespace App.Scripting
 
 		/// <inheritdoc/>
 		public override int GetHashCode() =>
-			this.Source!.GetHashCode();
+			this.Source?.GetHashCode() ?? 0;
 
 
 		/// <summary>
@@ -531,7 +532,7 @@ namespace App.Scripting
 				// shown.
 				if (error.StartLine <= 0)
 					formattedErrorMessage = this.Application.GetFormattedString("Script.CompilationError.Format1", errorMessage);
-				else if (error.EndColumn < 0)
+				else if (error.StartColumn < 0)
 					formattedErrorMessage = this.Application.GetFormattedString("Script.CompilationError.Format2", errorMessage, error.StartLine);
 				else
 					formattedErrorMessage = this.Application.GetFormattedString("Script.CompilationError.Format3", errorMessage, error.StartLine, error.StartColumn);
