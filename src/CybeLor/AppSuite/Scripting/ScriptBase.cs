@@ -223,7 +223,7 @@ namespace CybeLor.AppSuite.Scripting
             // create script
             var scriptObj = this.Language switch
             {
-                ScriptLanguage.CSharp10OrEarlier => Microsoft.CodeAnalysis.CSharp.Scripting.CSharpScript.Create<object?>(codeBuilder.ToString(), scriptOptions.WithLanguageVersion(Microsoft.CodeAnalysis.CSharp.LanguageVersion.CSharp13), globalsType: this.scriptRunnerType),
+                ScriptLanguage.CSharp10OrEarlier => Microsoft.CodeAnalysis.CSharp.Scripting.CSharpScript.Create<object?>(codeBuilder.ToString(), scriptOptions.WithLanguageVersion(Microsoft.CodeAnalysis.CSharp.LanguageVersion.CSharp10), globalsType: this.scriptRunnerType),
                 ScriptLanguage.CSharp11OrLater => Microsoft.CodeAnalysis.CSharp.Scripting.CSharpScript.Create<object?>(codeBuilder.ToString(), scriptOptions.WithLanguageVersion(Microsoft.CodeAnalysis.CSharp.LanguageVersion.CSharp14), globalsType: this.scriptRunnerType),
                 _ => throw new ArgumentException($"Unsupported {this.Language}.")
             };
@@ -403,7 +403,7 @@ namespace CybeLor.AppSuite.Scripting
             Exception? loadException = null;
             // Loading runs under a per-instance lock, so concurrent runs share one loaded assembly
             // instead of each loading a copy.
-            var assembly = this.impLock.Lock(this.LoadAssembly);
+            var assembly = this.impLock.Lock(lockObj => this.LoadAssembly(lockObj, ref loadException));
             if (assembly == null)
             {
                 throw new Exception(this.Application.GetStringNonNull("CannotOpenProgram", ""), loadException);
@@ -490,7 +490,7 @@ namespace CybeLor.AppSuite.Scripting
         public override ScriptBase Share() => new RoslynBasedScriptImpl(this);
 
         // Load compiled assembly.
-        Assembly? LoadAssembly(object lockObj)
+        Assembly? LoadAssembly(object lockObj, ref Exception? loadException)
         {
             // check state
             if (this.loadedAssembly?.TryGetTarget(out var assembly) == true)
@@ -519,6 +519,7 @@ namespace CybeLor.AppSuite.Scripting
             catch (Exception ex)
             {
                 this.Logger.LogError(ex, "Script failed to load assembly from bytecode");
+                loadException = ex;
                 return null;
             }
         }
