@@ -132,7 +132,7 @@ internal class PythonScriptContext : ScriptBase
     // Copy constructor.
     PythonScriptContext(PythonScriptContext context) : base(context)
     {
-        // Only the wrapped source and its line counts are copied; the share compiles its own code
+        // Only the wrapped source and its line numbers are copied; the share compiles its own code
         // and gathers its own imports.
         this.sourceWithFunction = context.sourceWithFunction;
         this.sourceLineCount = context.sourceLineCount;

@@ -141,12 +141,9 @@ class JintScript : ScriptBase
         sb[0] = char.ToLowerInvariant(sb[0]);
         if (sb.Length <= 1 || !char.IsUpper(sb[1]))
             return sb.ToString(); // single-character name or only first character is upper-case
-        // A two-letter name of capitals is all capitals, so "IO" gives "io".
-        if (sb.Length == 2)
-            sb[1] = char.ToLowerInvariant(sb[1]);
 
         // check all uppercase
-        for (var i = 2; i < sb.Length; ++i)
+        for (var i = 1; i < sb.Length; ++i)
         {
             var c = sb[i];
             // A digit ends the run after lower-casing the capital before it, so "UTF8Encoding"
