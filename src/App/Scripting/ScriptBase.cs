@@ -43,7 +43,7 @@ namespace App.Scripting
 
 		// Fields.
 		volatile bool isCompiled;
-		volatile bool isCompiling;
+		volatile bool isCompilationSucceeded;
 		volatile ILogger? logger;
 		readonly IAppSuiteApplication app;
 		readonly object compilationLock = new();
@@ -98,12 +98,12 @@ namespace App.Scripting
 			this.options = script.options;
 			this.manager = script.manager;
 			this.source = script.source;
-			// Compiled state is copied only when the source finished compiling. isCompiling holds
-			// the success flag, so it must move together with isCompiled.
+			// Compiled state is copied only when the source finished compiling, and the success
+			// flag moves together with isCompiled.
 			if (script.isCompiled)
 			{
 				this.isCompiled = true;
-				this.isCompiling = script.isCompiling;
+				this.isCompilationSucceeded = script.isCompilationSucceeded;
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace App.Scripting
 			// Fast path: a finished compilation returns its remembered outcome without scheduling
 			// a task.
 			if (this.isCompiled)
-				return Task.FromResult(this.isCompiling);
+				return Task.FromResult(this.isCompilationSucceeded);
 
 			// start task
 			return new Task<bool>(() => this.Compile(cancellationToken)).Also(it => it.Start(compilationTaskFactory.Scheduler));
@@ -158,7 +158,7 @@ namespace App.Scripting
 		{
 			// check state
 			if (this.isCompiled)
-				return this.isCompiling;
+				return this.isCompilationSucceeded;
 			// A quick try first, so the uncontended case neither waits nor logs.
 			if (!Monitor.TryEnter(this.compilationLock))
 			{
@@ -188,7 +188,7 @@ namespace App.Scripting
 				{
 					if (this.Application.IsDebugMode)
 						this.Logger.LogTrace("Compilation completed in another thread");
-					return this.isCompiling;
+					return this.isCompilationSucceeded;
 				}
 
 				// compile
@@ -198,7 +198,7 @@ namespace App.Scripting
 				{
 					this.CompilationResults = this.CompileCore(cancellationToken);
 					// Success only when no result is an Error. An empty list counts as success.
-					this.isCompiling = this.CompilationResults.Let(it =>
+					this.isCompilationSucceeded = this.CompilationResults.Let(it =>
 					{
 						for (var i = it.Count - 1; i >= 0; --i)
 						{
@@ -207,7 +207,7 @@ namespace App.Scripting
 						}
 						return true;
 					});
-					this.hasCompilationError = !this.isCompiling;
+					this.hasCompilationError = !this.isCompilationSucceeded;
 					if (this.hasCompilationError)
 						this.Logger.LogError("Compilation error occurred");
 					else if (this.Application.IsDebugMode)
@@ -238,7 +238,7 @@ namespace App.Scripting
 				finally
 				{
 					// Set even when CompileCore throws or is cancelled. Later calls then never
-					// compile again and return isCompiling.
+					// compile again and return isCompilationSucceeded.
 					this.isCompiled = true;
 				}
 
@@ -253,7 +253,7 @@ namespace App.Scripting
 			{
 				Monitor.Exit(this.compilationLock);
 			}
-			return this.isCompiling;
+			return this.isCompilationSucceeded;
 		}
 
 
