@@ -433,10 +433,7 @@ namespace App.Scripting
 		[ThreadSafe]
 		protected ILogger Logger => this.logger ?? this.Lock(() => this.logger ?? this.Let(_ =>
 		{
-			var loggerFactory = this.Application.LoggerFactory;
-			var resourceName = this.GetDisplayName();
-			var idInt = this.GetInstanceId();
-			return loggerFactory.CreateLogger($"{resourceName}[{idInt}]").Also(it => this.logger = it);
+			return this.Application.LoggerFactory.CreateLogger($"{this.GetDisplayName()}[{this.GetInstanceId()}]").Also(it => this.logger = it);
 		}));
 
 
