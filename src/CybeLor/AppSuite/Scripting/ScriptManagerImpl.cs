@@ -37,7 +37,7 @@ namespace CybeLor.AppSuite.Scripting
 
 
 		// Fields.
-		volatile int isScriptLogCaptureScheduled;
+		volatile int isRunningStateUpdateScheduled;
 		/// <summary>
 		/// Only one log window is kept at a time. Closing it clears this field, so the next open
 		/// creates a new window.
@@ -83,7 +83,7 @@ namespace CybeLor.AppSuite.Scripting
 	        this.runningTimer = new ScheduledAction(() =>
 	        {
 		        // update state
-		        Interlocked.Exchange(ref this.isScriptLogCaptureScheduled, 0);
+		        Interlocked.Exchange(ref this.isRunningStateUpdateScheduled, 0);
 		        // The flag was cleared before the counts are read, so a start or completion
 		        // arriving from here on schedules another pass instead of being lost. Polling
 		        // repeats every 1000 ms while scripts run or loading is at least 0.01.
@@ -420,7 +420,7 @@ namespace CybeLor.AppSuite.Scripting
 	        Interlocked.Decrement(ref this.runningScriptCount);
 	        // Only the first caller since the last timer pass reschedules. A burst of starts and
 	        // completions therefore leads to one update about 300 ms later.
-	        if (Interlocked.Exchange(ref this.isScriptLogCaptureScheduled, 1) == 0)
+	        if (Interlocked.Exchange(ref this.isRunningStateUpdateScheduled, 1) == 0)
 		        this.runningTimer.Reschedule(300);
         }
 
@@ -429,7 +429,7 @@ namespace CybeLor.AppSuite.Scripting
         internal void OnScriptRunningStarted()
         {
 	        Interlocked.Increment(ref this.runningScriptCount);
-	        if (Interlocked.Exchange(ref this.isScriptLogCaptureScheduled, 1) == 0)
+	        if (Interlocked.Exchange(ref this.isRunningStateUpdateScheduled, 1) == 0)
 		        this.runningTimer.Reschedule(300);
         }
 
