@@ -125,7 +125,7 @@ internal class PythonScriptContext : ScriptBase
 
 
     // Constructor.
-    public PythonScriptContext(ScriptManagerImpl scriptManager, ScriptLanguage language, string name, bool isInteractive, ScriptOptions options) : base(scriptManager, language, name, isInteractive, options)
+    public PythonScriptContext(ScriptManagerImpl scriptManager, ScriptLanguage language, string source, bool isTemplate, ScriptOptions options) : base(scriptManager, language, source, isTemplate, options)
     { }
 
 

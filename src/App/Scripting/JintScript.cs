@@ -37,7 +37,7 @@ class JintScript : ScriptBase
 
 
     // Constructor.
-    public JintScript(ScriptManagerImpl scriptManager, string source, bool isLinter, ScriptOptions scriptOptions) : base(scriptManager, ScriptLanguage.JavaScript, source, isLinter, scriptOptions)
+    public JintScript(ScriptManagerImpl scriptManager, string source, bool isTemplate, ScriptOptions scriptOptions) : base(scriptManager, ScriptLanguage.JavaScript, source, isTemplate, scriptOptions)
     {
         // The source is wrapped once here, and copies reuse the same text.
         this.finalScriptText = "" + source + "";
