@@ -111,8 +111,8 @@ internal class PythonScriptContext : ScriptBase
     /// <summary>
     /// Compilation and execution use separate engines, each created lazily once per process.
     /// </summary>
-    static volatile ScriptEngine? scriptEngine;
     static volatile ScriptEngine? syntaxScriptEngine;
+    static volatile ScriptEngine? scriptEngine;
 
 
     // Fields.
@@ -187,17 +187,17 @@ internal class PythonScriptContext : ScriptBase
         try
         {
             // create engine
-            var engine = scriptEngine;
+            var engine = syntaxScriptEngine;
             if (engine is null)
             {
                 // Double-checked creation: the volatile read avoids the lock once an engine
                 // exists, and the check inside the lock stops two threads from each creating one.
                 lock (typeof(PythonScriptContext))
                 {
-                    if (scriptEngine is null)
-                        scriptEngine = Python.CreateEngine();
+                    if (syntaxScriptEngine is null)
+                        syntaxScriptEngine = Python.CreateEngine();
                 }
-                engine = scriptEngine;
+                engine = syntaxScriptEngine;
             }
 
             // create source
@@ -326,15 +326,15 @@ internal class PythonScriptContext : ScriptBase
         try
         {
             // create engine
-            var engine = syntaxScriptEngine;
+            var engine = scriptEngine;
             if (engine is null)
             {
                 lock (typeof(PythonScriptContext))
                 {
-                    if (syntaxScriptEngine is null)
-                        syntaxScriptEngine = Python.CreateEngine();
+                    if (scriptEngine is null)
+                        scriptEngine = Python.CreateEngine();
                 }
-                engine = syntaxScriptEngine;
+                engine = scriptEngine;
             }
 
             // warm up
