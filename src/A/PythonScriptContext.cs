@@ -49,13 +49,13 @@ internal class PythonScriptContext : ScriptBase
                 return;
 
             // check line
-            var line = span.Start.Line - 1;
+            var startLine = span.Start.Line - 1;
             // Wrapped line 1 is the function header, so subtracting one maps wrapped line 2 to
             // user line 1; the result is one-based in the user's source.
-            var line1 = span.End.Line - 1;
+            var endLine = span.End.Line - 1;
             // Spans on the header (line 0 or less) or past the last user line (the function end
             // and invocation) are not the user's code and are dropped.
-            if (line <= 0 || line1 > this.sourceLineCount)
+            if (startLine <= 0 || endLine > this.sourceLineCount)
                 return;
 
             // check severity
@@ -64,20 +64,20 @@ internal class PythonScriptContext : ScriptBase
                 // Wrapped lines carry an extra indent, so columns are shifted back by a fixed
                 // offset toward the user's text and clamped at zero so a span inside the added
                 // indent never yields a negative column.
-                this.Results.Add(new CompilationResult(CompilationResultType.Warning, message, line, Math.Max(0, span.Start.Column - 5), line1, Math.Max(0, span.End.Column - 5)));
+                this.Results.Add(new CompilationResult(CompilationResultType.Warning, message, startLine, Math.Max(0, span.Start.Column - 5), endLine, Math.Max(0, span.End.Column - 5)));
             }
             else if (severity == Severity.Error || severity == Severity.FatalError)
             {
                 // For the missing-entry error on a single line, the error is kept only when one
                 // end of the span falls within the text of that line; multi-line spans are always
                 // kept.
-                if (message != Strings.PythonScriptMissingExecutionEntry || line != line1)
-                    this.Results.Add(new CompilationResult(CompilationResultType.Error, message, line, Math.Max(0, span.Start.Column - 5), line1, Math.Max(0, span.End.Column - 5)));
+                if (message != Strings.PythonScriptMissingExecutionEntry || startLine != endLine)
+                    this.Results.Add(new CompilationResult(CompilationResultType.Error, message, startLine, Math.Max(0, span.Start.Column - 5), endLine, Math.Max(0, span.End.Column - 5)));
                 else
                 {
                     var codeLine = source.GetCodeLine(span.Start.Line);
                     if (span.Start.Column <= codeLine.Length || span.End.Column <= codeLine.Length)
-                        this.Results.Add(new CompilationResult(CompilationResultType.Error, message, line, Math.Max(0, span.Start.Column - 5), line1, Math.Max(0, span.End.Column - 5)));
+                        this.Results.Add(new CompilationResult(CompilationResultType.Error, message, startLine, Math.Max(0, span.Start.Column - 5), endLine, Math.Max(0, span.End.Column - 5)));
                 }
             }
             else
@@ -394,7 +394,7 @@ internal class PythonScriptContext : ScriptBase
             }
 
             // create scope
-            var scope1 = engine.CreateScope().Also(it =>
+            var runScope = engine.CreateScope().Also(it =>
             {
                 // share variables of default scope
                 var defaultScope = compiledCode.DefaultScope;
@@ -403,15 +403,15 @@ internal class PythonScriptContext : ScriptBase
             });
 
             // set build-in functions
-            scope1.SetVariable(Strings.PythonVariableNameIsCanceled, (Func<bool>)IsCanceled);
-            scope1.SetVariable(Strings.PythonVariableNameLogError, (Action<object?>)LogError);
-            scope1.SetVariable(Strings.PythonVariableNameLogDebug, (Action<object?>)LogDebug);
-            scope1.SetVariable(Strings.PythonVariableNameLogInfo, (Action<object?>)LogInformation);
-            scope1.SetVariable(Strings.PythonVariableNameLogTrace, (Action<object?>)LogTrace);
-            scope1.SetVariable(Strings.PythonVariableNameLogWarning, (Action<object?>)LogWarning);
+            runScope.SetVariable(Strings.PythonVariableNameIsCanceled, (Func<bool>)IsCanceled);
+            runScope.SetVariable(Strings.PythonVariableNameLogError, (Action<object?>)LogError);
+            runScope.SetVariable(Strings.PythonVariableNameLogDebug, (Action<object?>)LogDebug);
+            runScope.SetVariable(Strings.PythonVariableNameLogInfo, (Action<object?>)LogInformation);
+            runScope.SetVariable(Strings.PythonVariableNameLogTrace, (Action<object?>)LogTrace);
+            runScope.SetVariable(Strings.PythonVariableNameLogWarning, (Action<object?>)LogWarning);
 
             // import common functions
-            engine.Execute(Strings.PythonImportCommonFunctionsStatements, scope1);
+            engine.Execute(Strings.PythonImportCommonFunctionsStatements, runScope);
             
             // execute
             if (!this.ScriptManager.BeginScriptContext())
@@ -421,15 +421,15 @@ internal class PythonScriptContext : ScriptBase
             try
             {
                 // set variables
-                scope1.SetVariable(Strings.PythonVariableNameCancellationToken, cancellationToken);
-                scope1.SetVariable(Strings.PythonVariableNameContext, context);
+                runScope.SetVariable(Strings.PythonVariableNameCancellationToken, cancellationToken);
+                runScope.SetVariable(Strings.PythonVariableNameContext, context);
 
                 // reset shared variables
-                scope1.SetVariable(Strings.PythonVariableNameResult, null);
-                scope1.SetVariable(Strings.PythonVariableNameException, null);
+                runScope.SetVariable(Strings.PythonVariableNameResult, null);
+                runScope.SetVariable(Strings.PythonVariableNameException, null);
 
                 // execute script
-                compiledCode.Execute(scope1);
+                compiledCode.Execute(runScope);
             }
             finally
             {
@@ -437,7 +437,7 @@ internal class PythonScriptContext : ScriptBase
             }
 
             // check exception
-            object? pythonException = scope1.GetVariable(Strings.PythonVariableNameException);
+            object? pythonException = runScope.GetVariable(Strings.PythonVariableNameException);
             if (pythonException is not null)
             {
                 var operations = engine.Operations;
@@ -461,7 +461,7 @@ internal class PythonScriptContext : ScriptBase
             }
 
             // complete
-            return scope1.GetVariable(Strings.PythonVariableNameResult);
+            return runScope.GetVariable(Strings.PythonVariableNameResult);
         }
         catch (Exception ex)
         {
